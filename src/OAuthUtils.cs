@@ -97,7 +97,7 @@ namespace WLWin8Native
             }, token));
         }
 
-        private static JObject internalGetModulusAndExponent(byte[] key)
+        internal static JObject internalGetModulusAndExponent(byte[] key)
         {
             JObject jsonObj = new JObject();
             MemoryStream mem = new MemoryStream(key);

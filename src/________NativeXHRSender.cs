@@ -16,7 +16,7 @@ namespace WLWin8Native
     [Windows.Foundation.Metadata.MarshalingBehavior(Windows.Foundation.Metadata.MarshalingType.Agile)]
     [Windows.Foundation.Metadata.Activatable(16777216u)]
     [Windows.Foundation.Metadata.Version(16777216u)]
-    internal sealed class NativeXHRSender : WLWin8Native.IWLNativeXHRSenderClass
+    public sealed class NativeXHRSender : WLWin8Native.IWLNativeXHRSenderClass
     {
 		private static NativeXHRSender wlNativeXHRSender;
 	

@@ -14,7 +14,7 @@ namespace WLWin8Native
     [Windows.Foundation.Metadata.Threading(Windows.Foundation.Metadata.ThreadingModel.Both)]
     [Windows.Foundation.Metadata.MarshalingBehavior(Windows.Foundation.Metadata.MarshalingType.Agile)]
     [Windows.Foundation.Metadata.Version(16777216u)]
-    internal sealed class WLConfig : WLWin8Native.IWLConfigClass
+    public sealed class WLConfig : WLWin8Native.IWLConfigClass
     {
         Properties wlProperties;
 
