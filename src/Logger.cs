@@ -341,6 +341,14 @@ namespace WLWin8Native
         /// <param name="file"></param>
         static private void writeToLocalAppStorage(String text, String file)
         {
+            if (!getCapture())
+                return;
+
+            StorageFolder localFolder = ApplicationData.Current.LocalFolder;
+            localFolder.CreateFolderAsync(FOLDER, CreationCollisionOption.OpenIfExists).AsTask().Wait();
+            StorageFile logFile = localFolder.CreateFileAsync(file, CreationCollisionOption.OpenIfExists).AsTask().Result;
+            FileIO.AppendTextAsync(logFile, text).AsTask().Wait();
+            checkFileSize();
         }
 
         /// <summary>
@@ -348,7 +356,11 @@ namespace WLWin8Native
         /// </summary>
         static public void checkFileSize()
         {
-
+            if (getFileSize() > getMaxFileSize())
+            {
+                // The main file becomes the overflow file; the next entry starts a new main file.
+                getLogFile(LOG_FILE_1).RenameAsync(LOG_FILE_2.Substring(FOLDER.Length + 1), NameCollisionOption.ReplaceExisting).AsTask().Wait();
+            }
         }
 
         /// <summary>
@@ -359,11 +371,32 @@ namespace WLWin8Native
         {
             StringBuilder sb = new StringBuilder();
 
+            foreach (String file in new String[] { LOG_FILE_2, LOG_FILE_1 })
+            {
+                StorageFile logFile = getLogFile(file);
+                if (logFile != null)
+                    sb.Append(FileIO.ReadTextAsync(logFile).AsTask().Result);
+            }
 
             return sb.ToString();
         }
 
-
+        /// <summary>
+        /// Gets a log file, null when it does not exist.
+        /// </summary>
+        /// <param name="file"></param>
+        /// <returns></returns>
+        static private StorageFile getLogFile(String file)
+        {
+            try
+            {
+                return ApplicationData.Current.LocalFolder.GetFileAsync(file).AsTask().GetAwaiter().GetResult();
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                return null;
+            }
+        }
 
         /// <summary>
         /// Gets file size (bytes only).
@@ -372,7 +405,9 @@ namespace WLWin8Native
         static private long getFileSize()
         {
             long fileSizeInMB = 0;
-            
+            StorageFile logFile = getLogFile(LOG_FILE_1);
+            if (logFile != null)
+                fileSizeInMB = (long)logFile.GetBasicPropertiesAsync().AsTask().Result.Size;
 
             return fileSizeInMB;
         }
@@ -382,7 +417,12 @@ namespace WLWin8Native
         /// </summary>
         static public void deleteLogData()
         {
-
+            foreach (String file in new String[] { LOG_FILE_1, LOG_FILE_2 })
+            {
+                StorageFile logFile = getLogFile(file);
+                if (logFile != null)
+                    logFile.DeleteAsync().AsTask().Wait();
+            }
         }
 
         /// <summary>
