@@ -12,15 +12,9 @@ using Windows.Foundation;
 
 namespace Windows.Foundation
 {
-    public interface IAsyncOperation<TResult>
-    {
-        TResult GetResults();
-    }
+    public interface IAsyncOperation<TResult> { }
 
-    public interface IAsyncAction
-    {
-        void GetResults();
-    }
+    public interface IAsyncAction { }
 
     internal sealed class TaskAsyncOperation<TResult> : IAsyncOperation<TResult>, IAsyncAction
     {
@@ -29,16 +23,6 @@ namespace Windows.Foundation
         internal TaskAsyncOperation(Task<TResult> task)
         {
             this.task = task;
-        }
-
-        public TResult GetResults()
-        {
-            return task.GetAwaiter().GetResult();
-        }
-
-        void IAsyncAction.GetResults()
-        {
-            task.GetAwaiter().GetResult();
         }
 
         // Runs a storage operation at once, so that it has completed when the caller awaits it; a

@@ -196,10 +196,7 @@ namespace Windows.Storage.Streams
 {
     public enum UnicodeEncoding { Utf8 = 0 }
 
-    public interface IBuffer
-    {
-        uint Length { get; }
-    }
+    public interface IBuffer { }
 
     // The bytes of a buffer; CryptographicBuffer reads and makes them.
     public sealed class Buffer : IBuffer
@@ -210,7 +207,5 @@ namespace Windows.Storage.Streams
         {
             this.data = data;
         }
-
-        public uint Length { get { return (uint)data.Length; } }
     }
 }
