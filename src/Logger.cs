@@ -120,7 +120,10 @@ namespace WLWin8Native
         {
             Logger value = null;
             if (!instances.TryGetValue(pkg, out value))
+            {
                 value = new Logger(pkg);
+                instances[pkg] = value;
+            }
             return value;
         }
 
@@ -198,10 +201,11 @@ namespace WLWin8Native
         }
 		
 		private String getTimeStamp(){
-			String d = DateTime.Today.Day.ToString();
-            String m = DateTime.Today.Month.ToString();
-            String y = DateTime.Today.Year.ToString();
-            String n = DateTime.Now.TimeOfDay.ToString();
+			DateTime now = DateTime.Now;
+			String d = now.Day.ToString();
+            String m = now.Month.ToString();
+            String y = now.Year.ToString();
+            String n = now.TimeOfDay.ToString();
             String date = d + "-" + m + "-" + y + " " + n;
 			return date;
 		}

@@ -164,7 +164,7 @@ namespace WLWin8Native
                         headers.TryAddWithoutValidation(key, (value.ToString()));
                     }
                 }
-                else if ((key.Equals("Content-type")) || (key.Equals("Content-Type")))
+                else if (key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
                 {
                     contenttype = value.ToString();
                 }
@@ -176,6 +176,10 @@ namespace WLWin8Native
             
             var timeout = Convert.ToInt32((String)jsonRequest.GetValue("timeout"));
             headers.Add("timeout", "" + timeout);
+            if (timeout > 0)
+            {
+                httpClient.Timeout = TimeSpan.FromMilliseconds(timeout);
+            }
             
             addGlobalHeadersToRequestHeaders(headers); 
             
@@ -189,8 +193,8 @@ namespace WLWin8Native
                 else
                 {
                     var dataString = (String)jsonRequest.GetValue("body");
-                    var content = new StringContent(dataString);
-                    content.Headers.ContentType = MediaTypeHeaderValue.Parse(contenttype);
+                    var content = new StringContent(dataString ?? "");
+                    content.Headers.ContentType = contenttype == null ? null : MediaTypeHeaderValue.Parse(contenttype);
 
                     var httpRequestMessage = new HttpRequestMessage(new HttpMethod((String)jsonRequest.GetValue("method")), new Uri((String)jsonRequest.GetValue("url")));
                     httpRequestMessage.Headers.ExpectContinue = false;

@@ -6,6 +6,7 @@ using Windows.Storage;
 using Windows.Storage.Streams;
 using Windows.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 using Windows.Foundation.Metadata;
 
 namespace WLWin8Native
@@ -170,7 +171,7 @@ namespace WLWin8Native
         {
             try {
                 values = new Dictionary<String, String>();
-                loadProperties(filename);
+                Task.Run(() => loadProperties(filename)).Wait();
             } catch (Exception) { 
                 throw new FenmetoException(WLConsts.WLCLIENT_ERROR);
             }
@@ -192,7 +193,7 @@ namespace WLWin8Native
             }
         }
 
-        private async void loadProperties(String filename)
+        private async Task loadProperties(String filename)
         {
             try
             {
@@ -206,7 +207,7 @@ namespace WLWin8Native
                 {
                     if (!line.StartsWith(HASH))
                     {
-                        var keyValue = line.Split('=');
+                        var keyValue = line.Split('=', 2);
                         if (keyValue.Length >= 2)
                         {
                             keyValue[0] = keyValue[0].Trim();

@@ -100,12 +100,14 @@ namespace WLWin8Native.Tests
             }
         }
 
-        private static async Task<JObject> send(String url, String method, String body, String contentType)
+        private static async Task<JObject> send(String url, String method, String body, String contentType, String contentTypeName = "Content-Type")
         {
             JObject options = new JObject();
             options["url"] = url;
             options["method"] = method;
-            options["headers"] = new JObject { ["X-Own"] = "own", ["Content-Type"] = contentType };
+            options["headers"] = new JObject { ["X-Own"] = "own" };
+            if (contentType != null)
+                options["headers"][contentTypeName] = contentType;
             options["body"] = body;
             options["timeout"] = "5000";
             PluginResult2 result = await NativeXHRSender.getInstance().send(options.ToString());
@@ -145,6 +147,14 @@ namespace WLWin8Native.Tests
                 Assert.Equal("a=1", (String)received["body"]);
                 Assert.Equal("application/x-www-form-urlencoded", (String)received["headers"]["Content-Type"]);
 
+                // The content type is found in any casing; a request may have neither it nor a body.
+                JObject lower = await send(root + "echo", "PUT", "b=2", "text/plain", "content-type");
+                Assert.Equal("text/plain", (String)JObject.Parse((String)lower["responseText"])["headers"]["Content-Type"]);
+                JObject bare = await send(root + "echo", "DELETE", null, null);
+                received = JObject.Parse((String)bare["responseText"]);
+                Assert.Equal("DELETE", (String)received["method"]);
+                Assert.Null(received["headers"]["Content-Type"]);
+
                 JObject redirect = await send(root + "redirect", "GET", null, null);
                 Assert.Equal(222, (int)redirect["status"]);
                 Assert.Equal("http://localhost/elsewhere", (String)redirect["wlFailureStatus"]);
@@ -154,6 +164,25 @@ namespace WLWin8Native.Tests
                 NativeXHRSender.getInstance().removeGlobalHeader("{\"headerName\":\"X-Global\"}");
                 listener.Close();
                 await server;
+            }
+        }
+
+        [Fact]
+        public async Task sendGivesUpAtTheRequestedTimeout()
+        {
+            // Takes the connection and never answers.
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                JObject options = new JObject { ["url"] = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/", ["method"] = "GET", ["headers"] = new JObject(), ["timeout"] = "500" };
+                Task<PluginResult2> sending = NativeXHRSender.getInstance().send(options.ToString()).AsTask();
+                Assert.Same(sending, await Task.WhenAny(sending, Task.Delay(10000)));
+                Assert.Equal(Status2.ERROR, (await sending).status);
+            }
+            finally
+            {
+                silent.Stop();
             }
         }
 

@@ -73,11 +73,12 @@ namespace WLWin8Native.Tests
         }
 
         [Fact]
-        public void wlConfigBuildsTheUrlsFromWlclientProperties()
+        public void wlConfigBuildsTheUrlsFromWlclientPropertiesAndAMissingFileThrows()
         {
             WLConfig config = WLConfig.getWLConfig();
             Assert.Equal("http://localhost:10080/app", config.getRootURL());
             Assert.Equal("http://localhost:10080/app/apps/services/api/WLWin8NativeApp/windows8/", config.getAppURL());
+            Assert.Throws<FenmetoException>(() => new Properties("missing.properties"));
         }
     }
 }
