@@ -64,7 +64,7 @@ namespace WLWin8Native
             foreach(KeyValuePair<string,string> entry in HeaderRepository.getInstance().globalHeaders) {
                 bool shouldadd = true;
                 String key = entry.Key;
-                String value = entry.Value.ToString();
+                String value = entry.Value;
                 if (headers.Contains(key)) {
                     var keyvalues = headers.GetValues(key);
                     for (int i = 0; i < keyvalues.Count(); i++) {
@@ -161,7 +161,7 @@ namespace WLWin8Native
                         // of parsing and adding each value to the correct collection. If parsing fails, the "Add" method
                         // adds the string to the catch-all "InvalidValue" collection. With "TryAddWithoutValidation",
                         // the "InvalidValue" collection is never used and the value is directly added to the catch-all collection.
-                        headers.TryAddWithoutValidation(key, (value.ToString()));
+                        headers.TryAddWithoutValidation(key, value.ToString());
                     }
                 }
                 else if (key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
@@ -170,7 +170,7 @@ namespace WLWin8Native
                 }
                 else
                 {
-                    headers.Add(key, (value.ToString()));
+                    headers.Add(key, value.ToString());
                 }
             }
             
@@ -186,7 +186,7 @@ namespace WLWin8Native
             try
             {
                 HttpResponseMessage httpResponse = null;
-                if (method.ToString().ToUpper().Equals("GET"))
+                if (method.ToUpper().Equals("GET"))
                 {
                     httpResponse = await httpClient.GetAsync(new Uri((String)jsonRequest.GetValue("url")));
                 }
@@ -196,7 +196,7 @@ namespace WLWin8Native
                     var content = new StringContent(dataString ?? "");
                     content.Headers.ContentType = contenttype == null ? null : MediaTypeHeaderValue.Parse(contenttype);
 
-                    var httpRequestMessage = new HttpRequestMessage(new HttpMethod((String)jsonRequest.GetValue("method")), new Uri((String)jsonRequest.GetValue("url")));
+                    var httpRequestMessage = new HttpRequestMessage(new HttpMethod(method), new Uri((String)jsonRequest.GetValue("url")));
                     httpRequestMessage.Headers.ExpectContinue = false;
                     httpRequestMessage.Content = content;
 
@@ -204,15 +204,15 @@ namespace WLWin8Native
                     httpResponse = await httpClient.SendAsync(httpRequestMessage);
                 }
                 String responseText = await httpResponse.Content.ReadAsStringAsync();
-                var reqheaders = httpResponse.Headers;
+                var responseHeaders = httpResponse.Headers;
                 if (httpResponse.StatusCode == HttpStatusCode.TemporaryRedirect)
                 {
-                    String url = reqheaders.GetValues("Location").ElementAt(0);
-                    output = buildResponseJSON(222, "wl-oauth-prevent-redirect", responseText, reqheaders, url).ToString();
+                    String url = responseHeaders.GetValues("Location").ElementAt(0);
+                    output = buildResponseJSON(222, "wl-oauth-prevent-redirect", responseText, responseHeaders, url).ToString();
                 }
                 else
                 {
-                    output = buildResponseJSON((int)httpResponse.StatusCode, httpResponse.ReasonPhrase, responseText, reqheaders, null).ToString();
+                    output = buildResponseJSON((int)httpResponse.StatusCode, httpResponse.ReasonPhrase, responseText, responseHeaders, null).ToString();
                 }
                 WLUtils.LOG(responseText);
             }
@@ -247,10 +247,10 @@ namespace WLWin8Native
             {
                 for(int i = 0; i < responseHeaders.ToArray().Length; i++) {
                     var keyValue = responseHeaders.ElementAt(i);
-                    var key = (String)keyValue.Key;
+                    var key = keyValue.Key;
                     if (!key.ToLower().Contains("set-cookie"))
                     {
-                        headers.Add(key, responseHeaders.ElementAt(i).Value.ElementAt(0));
+                        headers.Add(key, keyValue.Value.ElementAt(0));
                     }
                 }
             }
