@@ -115,8 +115,7 @@ namespace WLWin8Native
             }
             catch (Exception e)
             {
-                FenmetoException exception = new FenmetoException(e);
-                throw exception;
+                throw new FenmetoException(e);
             }
         }
 
@@ -197,7 +196,7 @@ namespace WLWin8Native
         {
             try
             {
-                var file = (await Package.Current.InstalledLocation.GetFileAsync(filename));
+                var file = await Package.Current.InstalledLocation.GetFileAsync(filename);
                 if (file == null)
                 {
                     throw new FenmetoException(WLConsts.WLCLIENT_ERROR);
