@@ -179,14 +179,14 @@ namespace WLWin8Native
                 JObject jwpk = new JObject();
                 getAlias(provisioningEntity);
                 jwpk.Add(ALG, RSA);
-                JObject jwpkStr = WLUtils.getModulusAndExponent(getPublicKey());
-                String modulusStr = __getBase64EncodedString(jwpkStr["modulus"].ToString());
-                String exponentStr = __getBase64EncodedString(jwpkStr["exponent"].ToString());
+                JObject modulusAndExponent = WLUtils.getModulusAndExponent(getPublicKey());
+                String modulusStr = getUrlSafeBase64String(modulusAndExponent["modulus"].ToString());
+                String exponentStr = getUrlSafeBase64String(modulusAndExponent["exponent"].ToString());
                 jwpk.Add(MOD, modulusStr);
                 jwpk.Add(EXP, exponentStr);
                 header.Add(JPK, jwpk);
-                payLoad = (String)header.ToString();
-                String payLoadString = (String)csrJson.ToString();
+                payLoad = header.ToString();
+                String payLoadString = csrJson.ToString();
                 String jsonPayLoad = Base64.encodeUrlSafe(encoding.GetBytes(payLoad)) + "."
                         + Base64.encodeUrlSafe(encoding.GetBytes(payLoadString));
 
@@ -207,7 +207,7 @@ namespace WLWin8Native
             }
         }
 
-        private String __getBase64EncodedString(String data)
+        private String getUrlSafeBase64String(String data)
         {
             return data.Replace('+', '-').Replace('/', '_');
         }
@@ -223,28 +223,28 @@ namespace WLWin8Native
         public void generateKeyPair(String provisioningEntity, int rsaKeySize)
         {
             AsymmetricKeyAlgorithmProvider asymmetricAlgorithmProvider = AsymmetricKeyAlgorithmProvider.OpenAlgorithm(AsymmetricAlgorithmNames.RsaSignPkcs1Sha256);
-            CryptographicKey assymetric = asymmetricAlgorithmProvider.CreateKeyPair((uint)Math.Max(rsaKeySize, 2048));
-            String privateKey = CryptographicBuffer.EncodeToBase64String(assymetric.Export());
-            String publicKey = CryptographicBuffer.EncodeToBase64String(assymetric.ExportPublicKey());
+            CryptographicKey keyPair = asymmetricAlgorithmProvider.CreateKeyPair((uint)Math.Max(rsaKeySize, 2048));
+            String privateKey = CryptographicBuffer.EncodeToBase64String(keyPair.Export());
+            String publicKey = CryptographicBuffer.EncodeToBase64String(keyPair.ExportPublicKey());
             String encryptedPrivateKey = CredentialCrypto.Encrypt(privateKey, WLConsts.PASSWORD);
             String encryptedPublicKey = CredentialCrypto.Encrypt(publicKey, WLConsts.PASSWORD);
-            __storeInAppSetting(PUBLIC_KEY, encryptedPublicKey);
-            __storeInAppSetting(PRIVATE_KEY, encryptedPrivateKey);
+            storeInAppSetting(PUBLIC_KEY, encryptedPublicKey);
+            storeInAppSetting(PRIVATE_KEY, encryptedPrivateKey);
 
         }
 
-        private void __storeInAppSetting(String name, String value)
+        private void storeInAppSetting(String name, String value)
         {
             localSettings.Values.Add(name, value);
         }
-        private String __getFromAppSetting(String name)
+        private String getFromAppSetting(String name)
         {
             return (String)localSettings.Values[name];
         }
 
         protected IBuffer getPrivateKey()
         {
-            String storedPrivateKey = __getFromAppSetting(PRIVATE_KEY);
+            String storedPrivateKey = getFromAppSetting(PRIVATE_KEY);
 
             String decryptedPrivkey = CredentialCrypto.Decrypt(storedPrivateKey, WLConsts.PASSWORD);
 
@@ -257,7 +257,7 @@ namespace WLWin8Native
 
         protected IBuffer getPublicKey()
         {
-            String storedPublicKey = __getFromAppSetting(PUBLIC_KEY);
+            String storedPublicKey = getFromAppSetting(PUBLIC_KEY);
             String decryptedPubkey = CredentialCrypto.Decrypt(storedPublicKey, WLConsts.PASSWORD);
             IBuffer publicKeyToUse = CryptographicBuffer.DecodeFromBase64String(decryptedPubkey);
             return publicKeyToUse;
@@ -274,7 +274,7 @@ namespace WLWin8Native
                 String alias = getAlias(provisioningEntity);
                 if (!localSettings.Values.ContainsKey(alias))
                 {
-                    __storeInAppSetting(alias, certString);
+                    storeInAppSetting(alias, certString);
                 }
                 WLUtils.LOG("Certificate saved.");
             }
@@ -290,7 +290,7 @@ namespace WLWin8Native
             String certString = System.Text.Encoding.UTF8.GetString(certData, 0, certData.Length);
             if (!localSettings.Values.ContainsKey(alias))
             {
-                __storeInAppSetting(alias, certString);
+                storeInAppSetting(alias, certString);
             }
             WLUtils.LOG("Certificate saved.");
         }
@@ -373,7 +373,7 @@ namespace WLWin8Native
                     header.Add(ALG, "RS256");
                     String alias = getAlias(provisioningEntity);
                     header.Add(X5C, localSettings.Values[alias].ToString());
-                    payLoad = (String)header.ToString();
+                    payLoad = header.ToString();
                     String jsonPayLoad = Base64.encodeUrlSafe(encoding.GetBytes(payLoad)) + "."
                             + Base64.encodeUrlSafe(encoding.GetBytes(payloadJSON));
 
