@@ -18,8 +18,6 @@ using Windows.ApplicationModel;
 using Windows.Security.Cryptography.Core;
 
 using Windows.Security.Cryptography;
-using Windows.Storage;
-using Windows.Storage.Streams;
 
 namespace WLWin8Native
 {
@@ -54,7 +52,7 @@ namespace WLWin8Native
 
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // Any exception, including a failure inside checksumvalidation surfaced
                     // through Result, yields a bare ERROR with no message.
@@ -74,13 +72,9 @@ namespace WLWin8Native
         async private Task<Boolean> checksumvalidation()
         {
 
-            String str;
-
             // Determine if any specified files in assets folder should not be included in checksum
             String ignoredExtensions = wlConfig.getWebResourceIgnoredExts();
-            str = await WLUtils.listFilesAndFolders(ignoredExtensions);
-
-            String resourceChecksum = str;
+            String resourceChecksum = await WLUtils.listFilesAndFolders(ignoredExtensions);
 
             var localSettings = ApplicationData.Current.LocalSettings;
 
@@ -107,7 +101,7 @@ namespace WLWin8Native
                 {
                     if (storedAppVersion == null || !appVersion.Equals(storedAppVersion))
                     {
-                        localSettings.Values["wlAppVersion"] = packageVersion.Major + "." + packageVersion.Minor + "." + packageVersion.Build + "." + packageVersion.Revision;
+                        localSettings.Values["wlAppVersion"] = appVersion;
                         localSettings.Values["wlResourceChecksum"] = resourceChecksum;
 
                         return true;

@@ -160,8 +160,7 @@ namespace WLWin8Native
         /// <returns></returns>
         public static LogLevel getLevel()
         {
-            LogLevel _level = level.Equals(LogLevel.NONE) ? DEFAULT_level : level;
-            return _level;
+            return level.Equals(LogLevel.NONE) ? DEFAULT_level : level;
         }
 
         /// <summary>
@@ -408,12 +407,12 @@ namespace WLWin8Native
         /// <returns></returns>
         static private long getFileSize()
         {
-            long fileSizeInMB = 0;
+            long fileSize = 0;
             StorageFile logFile = getLogFile(LOG_FILE_1);
             if (logFile != null)
-                fileSizeInMB = (long)logFile.GetBasicPropertiesAsync().AsTask().Result.Size;
+                fileSize = (long)logFile.GetBasicPropertiesAsync().AsTask().Result.Size;
 
-            return fileSizeInMB;
+            return fileSize;
         }
 
         /// <summary>

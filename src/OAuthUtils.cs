@@ -81,7 +81,7 @@ namespace WLWin8Native
             {
                 try
                 {
-                    byte[] keyBytes = new byte[1024];
+                    byte[] keyBytes;
 
                     IBuffer buff = CryptographicBuffer.DecodeFromBase64String(keyPair);
                     CryptographicBuffer.CopyToByteArray(buff, out keyBytes);
@@ -90,7 +90,7 @@ namespace WLWin8Native
 
                     return new PluginResult2(Status2.OK, jsonResult);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     return new PluginResult2(Status2.ERROR);
                 }
@@ -116,7 +116,7 @@ namespace WLWin8Native
                 byte[] identifier = new byte[length]; // OID value for OID 1.2.840.113549.1.1.1
                 binReader.Read(identifier, 0, identifier.Length);
                 int bytesRemaining = byteLength - 2 - identifier.Length;
-                byte[] other = binReader.ReadBytes(bytesRemaining);
+                binReader.ReadBytes(bytesRemaining);
             }
 
             if (binReader.ReadByte() == 0x03)
@@ -137,9 +137,9 @@ namespace WLWin8Native
                             // Leading null byte
                             // Are we always guaranteed to have this is C# implementation
                             // decided to throw it away just to be safe
-                            byte[] moder = new byte[modulusArr.Length - 1];
-                            Array.Copy(modulusArr, 1, moder, 0, modulusArr.Length - 1);
-                            jsonObj.Add("modulus", Convert.ToBase64String(moder));
+                            byte[] modulus = new byte[modulusArr.Length - 1];
+                            Array.Copy(modulusArr, 1, modulus, 0, modulusArr.Length - 1);
+                            jsonObj.Add("modulus", Convert.ToBase64String(modulus));
                         }
 
                         if (binReader.ReadByte() == 0x02)

@@ -65,7 +65,7 @@ namespace WLWin8Native
                     return new PluginResult2(Status2.OK, outStr.ToString());
 
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     return new PluginResult2(Status2.ERROR);
                 }

@@ -48,7 +48,7 @@ namespace WLWin8Native
 
                     return new PluginResult2(Status2.OK, result);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     return new PluginResult2(Status2.ERROR);
                 }
